@@ -1,0 +1,19 @@
+using System;
+using System.Windows;
+using System.Windows.Controls;
+
+using Micros.PosCore.Extensibility;
+using MSR = Micros.PosCore.DeviceServices.Common.MSR;
+
+namespace ElreLin
+{
+    public static class ExtensionMethods
+    {
+        private static Action EmptyDelegate = delegate () { };
+
+        public static void updateObj(this UIElement el)
+        {
+            el.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Render, EmptyDelegate);
+        }
+    }
+}
