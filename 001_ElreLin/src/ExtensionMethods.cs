@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 
 using Micros.PosCore.Extensibility;
-using MSR = Micros.PosCore.DeviceServices.Common.MSR;
 
 namespace ElreLin
 {
