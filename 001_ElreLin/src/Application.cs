@@ -63,7 +63,7 @@ namespace ElreLin
             OpsVoidClosedCheckEvent += handleVoidClosedCheckEvent;
             OpsCloseCheckEventPreview += handleOpsCloseCheckEventPreview;
             OpsPickUpCheckEvent += handleOpsPickUpCheckEvent;
-            OpsCommandPreviewEvent += handleCommandPreviewEvent;
+            OpsCommandPreviewEvent += handleCommandEvent;
             OpsTransactionCancelPreviewEvent += handleVoidClosedCheckEvent;
             OpsFinalTenderEvent += handleFinalTenderEvent;
         }
