@@ -66,6 +66,7 @@ namespace ElreLin
             OpsCommandPreviewEvent += handleCommandEvent;
             OpsTransactionCancelPreviewEvent += handleVoidClosedCheckEvent;
             OpsFinalTenderEvent += handleFinalTenderEvent;
+            OpsCancelOrderEvent += handleCancelOrderEvent;
         }
 
         private string getSetting(string key)
@@ -135,10 +136,7 @@ namespace ElreLin
 
         public EventProcessingInstruction handleCancelOrderEvent(object sender, OpsCancelOrderEventArgs args)
         {
-            logEvent(args);
-            // Passes null args, so the following logEvent would fail on args.EventID when logging
-            // is on.
-            return handleVoidClosedCheckEvent(sender, null);
+            return handleVoidClosedCheckEvent(sender, args);
         }
 
         public EventProcessingInstruction handleVoidClosedCheckEvent(object sender, EventMonitorArgs args)
@@ -586,23 +584,6 @@ namespace ElreLin
                                 // on. voidPayment and processPayment build the same ids, so the
                                 // counting must stay in step.
                                 payment.transaction_id = payment_inx == 0 ? member.check_id : member.check_id + '_' + payment_inx.ToString();
-                                // info.order_total is still zero here because it is assigned only
-                                // after this loop, so this branch is taken only for non-positive
-                                // amounts and the else branch copies the full tax and discount
-                                // onto each payment.
-                                if (amt < info.order_total)
-                                {
-                                    // Example: a 25.00 tender against a 100.00 total with 8.00 tax
-                                    // gives ratio 0.25 and tax_amount 2.00.
-                                    decimal ratio = amt / info.order_total;
-                                    payment.tax_amount = Math.Round(ratio * info.tax_total, 2, MidpointRounding.AwayFromZero);
-                                    payment.discount_total = Math.Round(ratio * info.discount_total, 2, MidpointRounding.AwayFromZero);
-                                }
-                                else
-                                {
-                                    payment.tax_amount = info.tax_total;
-                                    payment.discount_total = info.discount_total;
-                                }
                                 payment.tipIncluded = true;
                                 order.payments.Add(payment);
                             }
@@ -640,6 +621,24 @@ namespace ElreLin
             info.order_total = order_total;
             info.sub_total = total;
             info.tip_total = tip + auto_tip;
+            // Each POS tender carries the share of tax and discount that its amount is of the
+            // order total, now that the total is known.
+            foreach (OrderPayment payment in order.payments)
+            {
+                if (payment.transaction_amount < info.order_total)
+                {
+                    // Example: a 25.00 tender against a 100.00 total with 8.00 tax
+                    // gives ratio 0.25 and tax_amount 2.00.
+                    decimal ratio = payment.transaction_amount / info.order_total;
+                    payment.tax_amount = Math.Round(ratio * info.tax_total, 2, MidpointRounding.AwayFromZero);
+                    payment.discount_total = Math.Round(ratio * info.discount_total, 2, MidpointRounding.AwayFromZero);
+                }
+                else
+                {
+                    payment.tax_amount = info.tax_total;
+                    payment.discount_total = info.discount_total;
+                }
+            }
 
             CreateOrderResult result = service.CreateOrder(order);
 
