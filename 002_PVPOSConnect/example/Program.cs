@@ -1,5 +1,4 @@
 using System;
-using PVPOSConnect;
 
 namespace PVPOSConnect.Example
 {

@@ -71,6 +71,7 @@ namespace PosApi
 
         public void Stop()
         {
+            // Stop, not Close: under Mono, Close at times crashes the process that hosts the server.
             _listener.Stop();
         }
 
