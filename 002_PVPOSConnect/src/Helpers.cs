@@ -33,7 +33,8 @@ namespace PVPOSConnect
                 {
                     var byteArray = Encoding.UTF8.GetBytes(body);
                     wRequest.ContentLength = byteArray.Length;
-                    wRequest.GetRequestStream().Write(byteArray, 0, byteArray.Length);
+                    using (var requestStream = wRequest.GetRequestStream())
+                        requestStream.Write(byteArray, 0, byteArray.Length);
                 }
 
                 var wResponse = (HttpWebResponse)wRequest.GetResponse();
