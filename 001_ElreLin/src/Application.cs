@@ -162,7 +162,7 @@ namespace ElreLin
                 PVMember member = _members[id];
                 // On closing a check that has no tenders, a remote order created earlier is
                 // cancelled so it does not stay open on the platform.
-                if (!member.payment_in_progress && member.order_id > 0 && getPaymentCount() == 0)
+                if (!member.payment_in_progress && member.order_id > 0 && getPaymentCount(true) == 0)
                 {
                     cancelOrder(member);
                 }
@@ -305,12 +305,12 @@ namespace ElreLin
                 return stream.ToArray();
             }
         }
-        private int getPaymentCount()
+        private int getPaymentCount(bool unvoided = false)
         {
             int inx = 0;
             foreach (CheckDetailItem item in OpsContext.CheckDetail)
             {
-                if (item is OpsTenderMediaDetail) inx += 1;
+                if (item is OpsTenderMediaDetail && (!unvoided || item.VoidLink == 0)) inx += 1;
             }
             return inx;
         }
@@ -331,7 +331,7 @@ namespace ElreLin
                     OpsTenderMediaDetail item_tender = (OpsTenderMediaDetail)this.OpsContext.CheckDetail.FirstOrDefault(i => i is OpsTenderMediaDetail && ((TenderMediaDetail)((OpsTenderMediaDetail)i)).ObjectNumber == this._payment_id && i.VoidLink == 0);
                     if (item_tender == null || !voidItem(item_tender)) break;
                 }
-                CheckDetailItem item = this.OpsContext.CheckDetail.FirstOrDefault(i => i is OpsExtensibilityDataDetail);
+                CheckDetailItem item = this.OpsContext.CheckDetail.FirstOrDefault(i => i is OpsExtensibilityDataDetail && ((OpsExtensibilityDataDetail)i).ExtensibilityAppName == "ElreLin" && i.VoidLink == 0);
                 if (item != null) voidItem(item);
                 cancelOrder(_members[id]);
             }
@@ -340,14 +340,14 @@ namespace ElreLin
         }
 
         /// <summary>
-        /// Returns false when the detail link cannot be retrieved after voiding, which stops the
-        /// loops in RemoveMember.
+        /// Returns false when the void is refused or the detail link cannot be retrieved after
+        /// voiding, which stops the loops in RemoveMember.
         /// </summary>
         private bool voidItem(CheckDetailItem item)
         {
             OpsCommand cmd = new OpsCommand(OpsCommandType.VoidDetailLink);
             cmd.Number = item.DetailLink;
-            this.OpsContext.ProcessCommand(cmd);
+            if (this.OpsContext.ProcessCommand(cmd).IsFailed) return false;
             cmd = new OpsCommand(OpsCommandType.DetailLinkRetrieve);
             cmd.Number = item.DetailLink;
             if (OpsContext.ProcessCommand(cmd).IsFailed) return false;
@@ -780,7 +780,7 @@ namespace ElreLin
                                     if (!cmd_res.IsSuccess)
                                     {
                                         service.ProcessRefund(payment.payment_id);
-                                        if (getPaymentCount() == 0) cancelOrder(member);
+                                        if (getPaymentCount(true) == 0) cancelOrder(member);
                                     }
                                 }
                                 else OpsContext.ShowError("This member payment failed, please try a different payment method.");
@@ -836,8 +836,9 @@ namespace ElreLin
                                 GenericResult result = service.ProcessRefund(result_id);
                                 if (result.success)
                                 {
-                                    if (getPaymentCount() == 0) cancelOrder(member);
+                                    if (getPaymentCount(true) == 0) cancelOrder(member);
                                 }
+                                else if (((TenderMediaDetail)((OpsTenderMediaDetail)item)).ObjectNumber == _payment_id) OpsContext.ShowError("The member payment could not be refunded: " + result.reason);
                                 break;
                             }
                             payment_total_inx += 1;
@@ -848,6 +849,7 @@ namespace ElreLin
             }
             catch (Exception ex)
             {
+                OpsContext.ShowError(ex.Message.ToString());
             }
         }
 
