@@ -29,10 +29,12 @@ namespace ElreLin
         private void btnUpdate_Click(object sender, RoutedEventArgs e)
         {
 	    var loading = new Loading();
+	    string path = null;
+	    int moved = 0;
 	    
 	    try
 	    {
-		var path = _app.codebase.Substring(0, _app.codebase.LastIndexOf('/')+1).Replace("file:///", "");
+		path = _app.codebase.Substring(0, _app.codebase.LastIndexOf('/')+1).Replace("file:///", "");
 		using(var client = new System.Net.WebClient())
 		{
 		    loading.Show();
@@ -45,23 +47,37 @@ namespace ElreLin
 		    File.Delete(path + "PVPOSConnect_old.dll");
 		    
 		    File.Move(path + "ElreLin.dll", path + "ElreLin_old.dll");
+		    moved = 1;
 		    File.Move(path + "PVPOSConnect.dll", path + "PVPOSConnect_old.dll");
+		    moved = 2;
 		    
 		    MoveFileEx(path + "ElreLin_old.dll", null, 4);
 		    MoveFileEx(path + "PVPOSConnect_old.dll", null, 4);
 		    
 		    File.WriteAllBytes(path + "ElreLin.dll", arr);
 		    File.WriteAllBytes(path + "PVPOSConnect.dll", arr2);
+		    moved = 0;
 		    
-		    loading.Hide();
+		    loading.Close();
 		    MessageBox.Show("Vesrion updated. Please restart workstation.");
 		    Close();
 		}
 	    }
 	    catch(Exception ex)
 	    {
+		// What was moved away is put back, so both DLLs stay the installed pair.
+		if(moved > 1)
+		{
+		    File.Delete(path + "PVPOSConnect.dll");
+		    File.Move(path + "PVPOSConnect_old.dll", path + "PVPOSConnect.dll");
+		}
+		if(moved > 0)
+		{
+		    File.Delete(path + "ElreLin.dll");
+		    File.Move(path + "ElreLin_old.dll", path + "ElreLin.dll");
+		}
 		MessageBox.Show("Vesrion version failed: " + ex.Message);
-		loading.Hide();
+		loading.Close();
 	    }
         }
         
