@@ -57,7 +57,7 @@ namespace ElreLin
 	    lblMemTitle.Content = _member.member.membership_title;
 	    lblMemID.Content = "#" + _member.member.membership_id;
 	    
-	    lblDiscount.Content = (_member.member.member_discount*100).ToString("##.##") + " %";
+	    lblDiscount.Content = (_member.member.member_discount*100).ToString("#0.##") + " %";
 	    
 	    var giftcardBalance = _member?.member?.giftcard_balance ?? 0.0m;
 	    lblCredits.Content = formatCurrency(giftcardBalance);

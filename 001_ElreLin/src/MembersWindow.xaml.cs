@@ -20,6 +20,7 @@ namespace ElreLin
         {
 	    _app = app;
             InitializeComponent();
+            Closed += (s, e) => _wait.Close();
         }
         
         private void searchClick()
