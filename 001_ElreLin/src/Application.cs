@@ -10,13 +10,9 @@ using Micros.PosCore.Extensibility;
 using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.IO;
-using System.Runtime.ConstrainedExecution;
 using PVPOSConnect;
 using PVPOSConnect.Models;
-using System.Runtime.CompilerServices;
 using System.Xml.Linq;
-using System.Xaml;
-using System.Windows;
 
 namespace ElreLin
 {

@@ -1,7 +1,3 @@
-using System;
-using System.Printing;
-using System.Windows;
-using System.Windows.Controls;
 using Base = Micros.PosCore.Extensibility;
 using Micros.Ops;
 using Micros.Ops.Extensibility;

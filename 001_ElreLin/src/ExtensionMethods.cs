@@ -1,8 +1,5 @@
 using System;
 using System.Windows;
-using System.Windows.Controls;
-
-using Micros.PosCore.Extensibility;
 
 namespace ElreLin
 {

@@ -1,8 +1,4 @@
-using LoadingPanelSample.Controls;
-using Microsoft.Win32;
 using System.Windows;
-using System.Windows.Controls;
-using System.Windows.Threading;
 
 namespace ElreLin
 {

@@ -1,10 +1,7 @@
 using System;
-using System.Linq;
 using System.Text;
 using System.Windows;
-using System.Windows.Controls;
 using System.Windows.Media;
-using PVPOSConnect.Models;
 
 namespace ElreLin
 {

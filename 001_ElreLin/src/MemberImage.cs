@@ -1,8 +1,4 @@
-using System.Windows;
-using System.Windows.Controls;
 using System.Windows.Media.Imaging;
-
-using PVPOSConnect;
 using PVPOSConnect.Models;
 
 namespace ElreLin

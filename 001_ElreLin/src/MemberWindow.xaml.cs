@@ -2,9 +2,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using ElreLin;
-using Micros.PosCore.Extensibility;
-using PVPOSConnect.Models;
 
 namespace ElreLin
 {

@@ -1,5 +1,3 @@
-using Newtonsoft.Json;
-
 namespace PVPOSConnect.Models
 {
     public class OrderItem
