@@ -195,7 +195,7 @@ namespace ElreLin
                                 // member does not come back on pickup.
                                 if (detail.ExtensibilityAppName == "ElreLin" && detail.BinaryData != null && detail.VoidLink == 0)
                                 {
-                                    var m = Deserialize<PVPOSConnect.Models.Member>(detail.BinaryData);
+                                    var m = Deserialize<Member>(detail.BinaryData);
                                     // address2 carries the check GUID stored when the member was
                                     // attached, so payment and order ids stay tied to the original
                                     // check even if the current GUID differs.
@@ -218,7 +218,7 @@ namespace ElreLin
             }
             catch (Exception ex)
             {
-                OpsContext.ShowError(ex.Message.ToString());
+                OpsContext.ShowError(ex.Message);
             }
             return false;
         }
@@ -284,8 +284,7 @@ namespace ElreLin
             {
                 var serializer = new DataContractSerializer(typeof(T));
                 memStream.Seek(0, SeekOrigin.Begin);
-                var obj = serializer.ReadObject(memStream);
-                return (T)obj;
+                return (T)serializer.ReadObject(memStream);
             }
         }
 
@@ -358,8 +357,7 @@ namespace ElreLin
                 int id = OpsContext.Check.CheckNumber;
                 if (_members.ContainsKey(id))
                 {
-                    var _d_w = new MemberDetailsWindow(this, null, this.GetMemberImage(_members[id].result), true);
-                    _d_w.ShowDialog();
+                    new MemberDetailsWindow(this, null, this.GetMemberImage(_members[id].result), true).ShowDialog();
                 }
                 else
                 {
@@ -368,7 +366,7 @@ namespace ElreLin
             }
             catch (Exception ex)
             {
-                OpsContext.ShowError(ex.Message.ToString());
+                OpsContext.ShowError(ex.Message);
             }
         }
         public POSService getPOSService()
@@ -432,7 +430,7 @@ namespace ElreLin
                 if (check_exists)
                 {
                     OpsCommand comm = new OpsCommand(OpsCommandType.ChecknameRecalled);
-                    comm.Text = getCheckName(member); ;
+                    comm.Text = getCheckName(member);
                     OpsContext.ProcessCommand(comm);
                 }
             }
@@ -445,8 +443,7 @@ namespace ElreLin
                 var binForm = new BinaryFormatter();
                 binForm.Serialize(memStream, obj);
                 memStream.Seek(0, SeekOrigin.Begin);
-                var copiedObject = binForm.Deserialize(memStream);
-                return (T)copiedObject;
+                return (T)binForm.Deserialize(memStream);
             }
         }
 
@@ -459,13 +456,13 @@ namespace ElreLin
             if (_discount > decimal.Zero)
             {
                 OpsCommand cmd = new OpsCommand(OpsCommandType.AddDiscountObjectNumberPercentage);
-                cmd.Number = (long)_discount_id;
+                cmd.Number = _discount_id;
                 // member_discount is a fraction; 0.15 is sent as "15.00" percent.
                 cmd.Text = (_discount * 100).ToString();
                 this.OpsContext.ProcessCommand(cmd);
             }
         }
-        private PVPOSConnect.Models.OrderItem getOrderItem(MenuItemDetail item, ref decimal total, ref decimal tax)
+        private OrderItem getOrderItem(MenuItemDetail item, ref decimal total, ref decimal tax)
         {
             decimal item_tax = 0;
             foreach (DetailTaxDataPerRate rate in item.TaxData.GetActiveTaxRateData())
@@ -491,7 +488,7 @@ namespace ElreLin
             }
             catch (Exception ex)
             {
-                OpsContext.ShowError(ex.Message.ToString());
+                OpsContext.ShowError(ex.Message);
             }
         }
 
@@ -570,7 +567,7 @@ namespace ElreLin
                             // are left out of the POS payment list.
                             if (item_payment.Name != "Gallavel" && amt > decimal.Zero)
                             {
-                                PVPOSConnect.Models.OrderPayment payment = new PVPOSConnect.Models.OrderPayment();
+                                OrderPayment payment = new OrderPayment();
                                 payment.payment_type = "POS";
                                 payment.transaction_amount = amt;
                                 payment.charged_on = info.order_date;
@@ -694,7 +691,7 @@ namespace ElreLin
                 // "12.5" stays 12.50. Unparsable or empty entry yields zero.
                 if (!OpsContext.EntryArea.Contains(".")) result = result / 100;
                 return result;
-            } catch (Exception ex)
+            } catch (Exception)
             {
                 return decimal.Zero;
             }
@@ -792,7 +789,7 @@ namespace ElreLin
                     if (_members.ContainsKey(id)) processPayment(type);
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 OpsContext.ShowError("This member payment failed, please try a different payment method");
             }
@@ -845,7 +842,7 @@ namespace ElreLin
             }
             catch (Exception ex)
             {
-                OpsContext.ShowError(ex.Message.ToString());
+                OpsContext.ShowError(ex.Message);
             }
         }
 

@@ -140,8 +140,6 @@ namespace ElreLin
         
         private void checkVersion()
         {
-	    var path = _app.codebase.Substring(0, _app.codebase.LastIndexOf('/')+1).Replace("file:///", "");
-	    
 	    using(var client = new System.Net.WebClient())
 	    {
 		loadingPanel.IsLoading = true;

@@ -228,7 +228,7 @@ namespace PVPOSConnect
             {
                 System.Threading.Tasks.Task.Run(() =>
                 {
-                    var httpResult = Helpers.HTTP("POST", "text/xml", $"{_host}/pos/log_message?{credentialQuery()}&msg_type={escape(type)}", message, 20);
+                    Helpers.HTTP("POST", "text/xml", $"{_host}/pos/log_message?{credentialQuery()}&msg_type={escape(type)}", message, 20);
                 });
             }
             catch (Exception)
