@@ -67,9 +67,9 @@ namespace ElreLin
 
         private string getSetting(string key)
         {
-            var Config = _configXML.Root.Element("appSettings").Descendants();
+            var config = _configXML.Root.Element("appSettings").Descendants();
             // An appSettings child without a key attribute throws when searched.
-            var result = Config.FirstOrDefault(i => i.Attribute("key").Value == key);
+            var result = config.FirstOrDefault(i => i.Attribute("key").Value == key);
             if (result != null) return result.Attribute("value").Value;
             return null;
         }
@@ -271,7 +271,7 @@ namespace ElreLin
 
 
 
-        private PVMember getMemeber()
+        private PVMember getMember()
         {
             checkMember();
             int id = OpsContext.Check.CheckNumber;
@@ -302,12 +302,12 @@ namespace ElreLin
         }
         private int getPaymentCount(bool unvoided = false)
         {
-            int inx = 0;
+            int count = 0;
             foreach (CheckDetailItem item in OpsContext.CheckDetail)
             {
-                if (item is OpsTenderMediaDetail && (!unvoided || item.VoidLink == 0)) inx += 1;
+                if (item is OpsTenderMediaDetail && (!unvoided || item.VoidLink == 0)) count += 1;
             }
-            return inx;
+            return count;
         }
         public void RemoveMember()
         {
@@ -375,9 +375,9 @@ namespace ElreLin
         }
         public void ShowPVMemberNEW()
         {
-            var _w = new MemberWindow(this);
-            _w.Title = "Gallavel v." + version;
-            _w.ShowDialog();
+            var window = new MemberWindow(this);
+            window.Title = "Gallavel v." + version;
+            window.ShowDialog();
         }
         private string getCheckName(Member member)
         {
@@ -400,7 +400,7 @@ namespace ElreLin
             public string ext_order_id { get; set; }
         }
 
-        public void SetMemeberID(Member member)
+        public void SetMemberID(Member member)
         {
             PVMember m = new PVMember() { result = member };
             // A check with no GUID is not yet begun; a named check is started first and the member
@@ -450,15 +450,15 @@ namespace ElreLin
 
         private void setDiscount(PVMember member = null)
         {
-            if (member == null) member = getMemeber();
+            if (member == null) member = getMember();
             if (member == null || !OpsContext.CheckDetail.Any(i => i is OpsMenuItemDetail)) return;
-            decimal _discount = member.result.member_discount;
-            if (_discount > decimal.Zero)
+            decimal discount = member.result.member_discount;
+            if (discount > decimal.Zero)
             {
                 OpsCommand cmd = new OpsCommand(OpsCommandType.AddDiscountObjectNumberPercentage);
                 cmd.Number = _discount_id;
                 // member_discount is a fraction; 0.15 is sent as "15.00" percent.
-                cmd.Text = (_discount * 100).ToString();
+                cmd.Text = (discount * 100).ToString();
                 this.OpsContext.ProcessCommand(cmd);
             }
         }
@@ -508,10 +508,10 @@ namespace ElreLin
             {
                 if (item is OpsMenuItemDetail)
                 {
-                    OpsMenuItemDetail _item = (OpsMenuItemDetail)item;
-                    items.Add(getOrderItem(_item, ref total, ref tax));
-                    foreach (MenuItemDetail detail in _item.Condiments) items.Add(getOrderItem(detail, ref total, ref tax));
-                    foreach (MenuItemDetail detail in _item.ComboSides) items.Add(getOrderItem(detail, ref total, ref tax));
+                    OpsMenuItemDetail menu_item = (OpsMenuItemDetail)item;
+                    items.Add(getOrderItem(menu_item, ref total, ref tax));
+                    foreach (MenuItemDetail detail in menu_item.Condiments) items.Add(getOrderItem(detail, ref total, ref tax));
+                    foreach (MenuItemDetail detail in menu_item.ComboSides) items.Add(getOrderItem(detail, ref total, ref tax));
                 }
                 else if (item is OpsDiscountDetail)
                 {
@@ -806,7 +806,7 @@ namespace ElreLin
             }
         }
 
-        private void voidPayment(int linkInx)
+        private void voidPayment(int detailLink)
         {
             PVMember member = null;
             try
@@ -815,18 +815,18 @@ namespace ElreLin
                 if (_members.ContainsKey(id))
                 {
                     member = _members[id];
-                    int payment_total_inx = 0;
+                    int payment_inx = 0;
                     foreach (CheckDetailItem item in OpsContext.CheckDetail)
                     {
                         if (item is OpsTenderMediaDetail)
                         {
                             // The voided tender is located by its detail link; its position among
                             // tender details rebuilds the payment id used when it was charged.
-                            if (item.DetailLink == linkInx)
+                            if (item.DetailLink == detailLink)
                             {
-                                string result_id = payment_total_inx == 0 ? member.check_id : member.check_id + '_' + payment_total_inx.ToString();
+                                string payment_id = payment_inx == 0 ? member.check_id : member.check_id + '_' + payment_inx.ToString();
                                 POSService service = getPOSService();
-                                GenericResult result = service.ProcessRefund(result_id);
+                                GenericResult result = service.ProcessRefund(payment_id);
                                 if (result.success)
                                 {
                                     if (getPaymentCount(true) == 0) cancelOrder(member);
@@ -834,7 +834,7 @@ namespace ElreLin
                                 else if (((TenderMediaDetail)((OpsTenderMediaDetail)item)).ObjectNumber == _payment_id) OpsContext.ShowError("The member payment could not be refunded: " + result.reason);
                                 break;
                             }
-                            payment_total_inx += 1;
+                            payment_inx += 1;
                         }
                     }
                 }

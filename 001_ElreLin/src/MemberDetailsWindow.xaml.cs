@@ -72,7 +72,7 @@ namespace ElreLin
 		lblLastVisit.Content = getDatePastStr(_member.member.visits[0]);
 	    
 	    if(_member.member.birthdate.Year > 1900)
-		lblBirtday.Content = _member.member.birthdate.ToString("MMMM d");
+		lblBirthday.Content = _member.member.birthdate.ToString("MMMM d");
 	    
 	    if(_member.member.anniversary.Year > 1900)
 		lblAnniversary.Content = _member.member.anniversary.ToString("MMMM d");
@@ -128,7 +128,7 @@ namespace ElreLin
 	    }
 	    else
 	    {
-		_app.SetMemeberID(_member.member);
+		_app.SetMemberID(_member.member);
 		Close();
 		_parent.Close();
 	    }

@@ -39,8 +39,8 @@ namespace ElreLin
 		    loading.Show();
 		    loading.updateObj();
 		    
-		    var arr = client.DownloadData(_app._host + _url + "/ElreLin.dll");
-		    var arr2 = client.DownloadData(_app._host + _url + "/PVPOSConnect.dll");
+		    var elreLinDll = client.DownloadData(_app._host + _url + "/ElreLin.dll");
+		    var posConnectDll = client.DownloadData(_app._host + _url + "/PVPOSConnect.dll");
 		    
 		    File.Delete(path + "ElreLin_old.dll");
 		    File.Delete(path + "PVPOSConnect_old.dll");
@@ -53,8 +53,8 @@ namespace ElreLin
 		    MoveFileEx(path + "ElreLin_old.dll", null, 4);
 		    MoveFileEx(path + "PVPOSConnect_old.dll", null, 4);
 		    
-		    File.WriteAllBytes(path + "ElreLin.dll", arr);
-		    File.WriteAllBytes(path + "PVPOSConnect.dll", arr2);
+		    File.WriteAllBytes(path + "ElreLin.dll", elreLinDll);
+		    File.WriteAllBytes(path + "PVPOSConnect.dll", posConnectDll);
 		    moved = 0;
 		    
 		    loading.Close();
